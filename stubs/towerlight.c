@@ -16,6 +16,7 @@ typedef uint16_t WCHAR;
 typedef struct { uint32_t Data1; uint16_t Data2, Data3; uint8_t Data4[8]; } GUID;
 typedef struct { DWORD cbSize; GUID InterfaceClassGuid; DWORD Flags; uintptr_t Reserved; } SP_DEVICE_INTERFACE_DATA;
 typedef struct { DWORD cbSize; WCHAR DevicePath[1]; } SP_DEVICE_INTERFACE_DETAIL_DATA_W;
+typedef struct { DWORD cbSize; GUID ClassGuid; DWORD DevInst; uintptr_t Reserved; } SP_DEVINFO_DATA;
 
 #define ERROR_FILE_NOT_FOUND 2
 #define ERROR_INVALID_HANDLE 6
@@ -31,6 +32,7 @@ typedef struct { DWORD cbSize; WCHAR DevicePath[1]; } SP_DEVICE_INTERFACE_DETAIL
 #define PIPE_IN 0x82
 
 static const GUID INTERFACE_GUID = {0x58D07210, 0x27C1, 0x11DD, {0xBD, 0x0B, 0x08, 0x00, 0x20, 0x0C, 0x9A, 0x66}};
+static const char INSTANCE_ID[] = "USB\\VID_16DE&PID_000C\\TL000001";
 static const char DEVICE_PATH[] = "\\\\?\\usb#vid_16de&pid_000c#tl000001#{58d07210-27c1-11dd-bd0b-0800200c9a66}";
 
 /* Three layers of red, green, blue and pattern; the buzzer's tone, volume and pattern; the reply
@@ -53,6 +55,21 @@ void *SetupDiGetClassDevsW(const GUID *guid, const WCHAR *enumerator, void *pare
 BOOL SetupDiDestroyDeviceInfoList(void *set)
 {
     free(set);
+    return 1;
+}
+
+BOOL SetupDiEnumDeviceInfo(void *set, DWORD index, SP_DEVINFO_DATA *data)
+{
+    if (index >= *(int *)set) return fail(ERROR_NO_MORE_ITEMS);
+    data->DevInst = index + 1;
+    return 1;
+}
+
+BOOL SetupDiGetDeviceInstanceIdW(void *set, SP_DEVINFO_DATA *data, WCHAR *id, DWORD size, DWORD *required)
+{
+    if (required) *required = sizeof INSTANCE_ID;
+    if (id == NULL || size < sizeof INSTANCE_ID) return fail(ERROR_INSUFFICIENT_BUFFER);
+    for (size_t i = 0; i < sizeof INSTANCE_ID; i++) id[i] = (uint8_t)INSTANCE_ID[i];
     return 1;
 }
 

@@ -156,6 +156,26 @@ namespace EZ_USB.Tests
         }
 
         [Fact]
+        public void IsConnectedFollowsTheTowerLight()
+        {
+            using (EZ_TLCom tl = new EZ_TLCom())
+            {
+                Assert.True(tl.IsConnected());
+                Assert.True(tl.Open());
+                Unplug(true);
+                try
+                {
+                    Assert.False(tl.IsConnected());
+                    Assert.False(tl.IsOpen());
+                }
+                finally
+                {
+                    Unplug(false);
+                }
+            }
+        }
+
+        [Fact]
         public void SendAfterDisposeThrowsNull()
         {
             EZ_TLCom tl = new EZ_TLCom();
