@@ -67,7 +67,7 @@ namespace EZ_USB.Tests
                 TLCommandTests.AssertError(TLCfgErrDefine.ERROR_USBCOM_NOTOPEN, () => tl.SendCMD(new LedSetting()));
             }
         }
-    
+
         [Fact]
         public void SetsLayersAndBuzzerAndReadsThemBack()
         {
