@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using EZ_USB.TLComLib;
 using EZ_USB.TLComLib.LEDControl;
 using Xunit;
@@ -24,6 +25,14 @@ namespace EZ_USB.Tests
             for (int i = 1; i < frame.Length - 2; i++) frame[frame.Length - 2] += frame[i];
             frame[frame.Length - 1] = 0x0D;
             return frame;
+        }
+
+        [Fact]
+        public void ErrorCodesTellEachFailureApart()
+        {
+            // Callers compare TLCfgException.ErrorID by value.
+            uint[] codes = Array.ConvertAll(typeof(TLCfgErrDefine).GetFields(), field => (uint)field.GetValue(null));
+            Assert.Equal(codes.Length, new HashSet<uint>(codes).Count);
         }
 
         [Fact]

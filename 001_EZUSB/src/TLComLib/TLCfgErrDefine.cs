@@ -25,7 +25,7 @@ namespace EZ_USB.TLComLib
         public static uint ERROR_USBCOM_NULL = 0x01000001;
         public static uint ERROR_USBCOM_NOTOPEN = 0x01000002;
         public static uint ERROR_USBCOM_BUFERROR = 0x01000003;
-        public static uint ERROR_USBCOM_CONSTRUCT = 0x01000004;
+        public static uint ERROR_USBCOM_CONSTRUCT = 0x01000018;
         public static uint ERROR_USBCOM_TIMEOUT = 0x01000004;
 
         /// <summary>
