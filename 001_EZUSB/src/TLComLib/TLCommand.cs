@@ -124,8 +124,7 @@ namespace EZ_USB.TLComLib
 
         private void CheckResponse_DataFormat(byte[] response)
         {
-            // Indexing starts before any length check, so a reply shorter than 4 bytes throws
-            // IndexOutOfRangeException instead of TLCfgException.
+            if (response.Length < RSP_MIN_SIZE) throw new TLCfgException("受信データ(レスポンス)の解析エラー。電文のデータサイズが不整合。", TLCfgErrDefine.ERROR_USBCOM_RES_FORMAT);
             if (response[ESC_OFFSET] != PKT_START_ESC) throw new TLCfgException("受信データ(レスポンス)の解析エラー。ESCに0x1B以外が設定されている。", TLCfgErrDefine.ERROR_USBCOM_RES_FORMAT);
 
             // The data-size field is big-endian, high byte first. For example, bytes 0x00 0x03
