@@ -342,12 +342,15 @@ namespace EZ_USB
 			{
 				// Backslashes are escaped once for C# and once for WQL. The trailing % matches any
 				// instance of this VID/PID.
-				ManagementObjectSearcher MgtObjSearcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity WHERE DeviceID Like \"USB\\\\Vid_16DE&Pid_000C\\\\%\"");
-
-				foreach (ManagementObject MgtObj in MgtObjSearcher.Get())
+				using (ManagementObjectSearcher MgtObjSearcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity WHERE DeviceID Like \"USB\\\\Vid_16DE&Pid_000C\\\\%\""))
+				using (ManagementObjectCollection MgtObjs = MgtObjSearcher.Get())
 				{
-					// 接続済みなら配線するフラグを立てる。
-					isConnected = true;
+					foreach (ManagementObject MgtObj in MgtObjs)
+					{
+						// 接続済みなら配線するフラグを立てる。
+						isConnected = true;
+						MgtObj.Dispose();
+					}
 				}
 			}
 			catch (ManagementException)

@@ -2,6 +2,7 @@
 // EZ_TLCom.IsConnected uses. It answers "SELECT * FROM Win32_PnPEntity WHERE DeviceID LIKE ..." in
 // root\CIMV2 from the instance IDs of the present devices that SetupAPI lists.
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -13,15 +14,17 @@ namespace System.Management
         public ManagementException(string message) : base(message) { }
     }
 
-    public class ManagementObject
+    // Nothing here holds a WMI handle, so disposing releases nothing.
+    public class ManagementObject : Component
     {
     }
 
-    public class ManagementObjectCollection : List<ManagementObject>
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
     {
+        public void Dispose() { }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : Component
     {
         const uint DIGCF_PRESENT = 0x02;
         const uint DIGCF_ALLCLASSES = 0x04;
