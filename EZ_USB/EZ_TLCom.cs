@@ -224,7 +224,7 @@ namespace EZ_USB
 				// After a failed write the device counts as closed, so later sends throw
 				// ERROR_USBCOM_NOTOPEN until Open succeeds again.
 				mIsOpen = false;
-				throw new TLCfgException("コマンド送信に失敗しました。", (uint)(mLansaNex.GetLastError()));
+				throw new TLCfgException("コマンド送信に失敗しました。", mLansaNex.GetLastError());
 			}
 
 			if (true == Command.hasResponse())
@@ -243,7 +243,7 @@ namespace EZ_USB
 			try
 			{
 				int ReadSize = 0;
-				byte[] ResHeader = new byte[4];
+				byte[] ResHeader = new byte[RES_HEADER_SIZE];
 				int ResDataSize = 0;
 				int ReadDataSize = 0;
 				// Left empty until the header is complete.
