@@ -102,7 +102,6 @@ namespace EZ_USB.TLComLib.LEDControl
         {
             // The frame is ESC, CMD, size(2), 3 data bytes, checksum and CR, giving 9 bytes.
             byte[] bResult = new byte[SEND_CMD_SIZE];
-            byte[] bDataSize = new byte[DATASIZE_SIZE];
             // Six bytes are checked: CMD, the two size bytes and the three data bytes, taken from
             // offset 1.
             byte[] bCheckTarget = new byte[SEND_CMD_SIZE - 3];

@@ -146,7 +146,6 @@ namespace EZ_USB.TLComLib.LEDControl
         {
             // The frame is ESC, CMD, size(2), 5 data bytes, checksum and CR, giving 11 bytes.
             byte[] bResult = new byte[SEND_CMD_SIZE];
-            byte[] bDataSize = new byte[DATASIZE_SIZE];
             // Eight bytes are checked: CMD, the two size bytes and the five data bytes.
             byte[] bCheckTarget = new byte[SEND_CMD_SIZE - 3];
 

@@ -135,7 +135,6 @@ namespace EZ_USB.TLComLib.LEDControl
         {
             // The frame is ESC, CMD, size(2), one kind byte, checksum and CR, giving 7 bytes.
             byte[] bResult = new byte[SEND_CMD_SIZE];
-            byte[] bDataSize = new byte[DATASIZE_SIZE];
             byte[] bCheckTarget = new byte[SEND_CMD_SIZE - 3];
 
             // PKT_START_ESC
