@@ -138,7 +138,7 @@ namespace EZ_USB.TLComLib
 
             // チェックサム値　調査対象は、コマンドからチェックサム値の直前までの値である。
             byte[] bCheckTarget = new byte[response.Length - 3];
-            Array.Copy(response, 1, bCheckTarget, 0, bCheckTarget.Length);
+            Array.Copy(response, CMD_OFFSET, bCheckTarget, 0, bCheckTarget.Length);
             if (CreateCheckSum(bCheckTarget, bCheckTarget.Length) != response[response.Length - 2]) throw new TLCfgException("受信データ(レスポンス)の解析エラー。チェックサム値が不整合。", TLCfgErrDefine.ERROR_USBCOM_RES_FORMAT);
 
             if (response[response.Length - 1] != PKT_END_CR) throw new TLCfgException("受信データ(レスポンス)の解析エラー。CRに0x0D以外が設定されている。", TLCfgErrDefine.ERROR_USBCOM_RES_FORMAT);

@@ -107,13 +107,13 @@ namespace EZ_USB.TLComLib.LEDControl
             byte[] bCheckTarget = new byte[SEND_CMD_SIZE - 3];
 
             // PKT_START_ESC
-            bResult[0] = PKT_START_ESC;    //ESC
+            bResult[ESC_OFFSET] = PKT_START_ESC;    //ESC
 
             // CMD
-            bResult[1] = CMD_BZR_SGLSET;
+            bResult[CMD_OFFSET] = CMD_BZR_SGLSET;
 
             // DataSize
-            convByteOrder(SEND_DATA_SIZE).CopyTo(bResult, 2);
+            convByteOrder(SEND_DATA_SIZE).CopyTo(bResult, DATASIZE_OFFSET);
 
             // Data
             bResult[4] = _bTone;
@@ -122,7 +122,7 @@ namespace EZ_USB.TLComLib.LEDControl
             bResult[6] = _bPattern;
 
             // CheckSum
-            Array.Copy(bResult, 1, bCheckTarget, 0, bCheckTarget.Length);
+            Array.Copy(bResult, CMD_OFFSET, bCheckTarget, 0, bCheckTarget.Length);
             // This must be computed after every data byte is set, because the sum covers them.
             bResult[7] = CreateCheckSum(bCheckTarget, bCheckTarget.Length);
 

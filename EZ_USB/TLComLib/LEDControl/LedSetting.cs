@@ -150,13 +150,13 @@ namespace EZ_USB.TLComLib.LEDControl
             byte[] bCheckTarget = new byte[SEND_CMD_SIZE - 3];
 
             // PKT_START_ESC
-            bResult[0] = PKT_START_ESC;    //ESC
+            bResult[ESC_OFFSET] = PKT_START_ESC;    //ESC
 
             // CMD
-            bResult[1] = CMD_LED_SGLSET;
+            bResult[CMD_OFFSET] = CMD_LED_SGLSET;
 
             // DataSize
-            convByteOrder(SEND_DATA_SIZE).CopyTo(bResult, 2);
+            convByteOrder(SEND_DATA_SIZE).CopyTo(bResult, DATASIZE_OFFSET);
 
             // Data
             bResult[4] = _bLayerNo;
@@ -168,7 +168,7 @@ namespace EZ_USB.TLComLib.LEDControl
             bResult[8] = _bPattern;
 
             // CheckSum
-            Array.Copy(bResult, 1, bCheckTarget, 0, bCheckTarget.Length);
+            Array.Copy(bResult, CMD_OFFSET, bCheckTarget, 0, bCheckTarget.Length);
             // This is computed last, after the data bytes have been filled in.
             bResult[9] = CreateCheckSum(bCheckTarget, bCheckTarget.Length);
 

@@ -138,20 +138,20 @@ namespace EZ_USB.TLComLib.LEDControl
             byte[] bCheckTarget = new byte[SEND_CMD_SIZE - 3];
 
             // PKT_START_ESC
-            bResult[0] = PKT_START_ESC;    //ESC
+            bResult[ESC_OFFSET] = PKT_START_ESC;    //ESC
 
             // CMD
-            bResult[1] = CMD_STS_READ;
+            bResult[CMD_OFFSET] = CMD_STS_READ;
 
             // DataSize
-            convByteOrder(SEND_DATA_SIZE).CopyTo(bResult, 2);
+            convByteOrder(SEND_DATA_SIZE).CopyTo(bResult, DATASIZE_OFFSET);
 
 
             // Data 
             bResult[4] = _bKind;
 
             // CheckSum
-            Array.Copy(bResult, 1, bCheckTarget, 0, bCheckTarget.Length);
+            Array.Copy(bResult, CMD_OFFSET, bCheckTarget, 0, bCheckTarget.Length);
             bResult[5] = CreateCheckSum(bCheckTarget, bCheckTarget.Length);
 
             // CR
